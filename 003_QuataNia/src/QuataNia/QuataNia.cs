@@ -39,7 +39,7 @@ namespace QuataNia
         /// from creating or showing it is swallowed, so failures give no message.
         /// </summary>
         [CommandMethod("QuataNia")]
-        public static void QuataNia()
+        public static void QuataNia_()
         {
             try
             {             

@@ -1,0 +1,12 @@
+using System.Windows.Forms;
+
+namespace QuataNia
+{
+    public partial class dlgQuataNia : Form
+    {
+        public dlgQuataNia()
+        {
+            InitializeComponent();
+        }
+    }
+}
