@@ -109,7 +109,7 @@ namespace CYRAVEL
 				nRetVal = 1;
 			}
 
-			ResultBuffer ans = new ResultBuffer(new TypedValue(nRetVal, 0));
+			ResultBuffer ans = new ResultBuffer(new TypedValue(rbINT, nRetVal));
 			return ans;
 		}
 
@@ -181,7 +181,7 @@ namespace CYRAVEL
 				nRetVal = 1;
 			}
 
-			ResultBuffer ans = new ResultBuffer(new TypedValue(nRetVal, 0));
+			ResultBuffer ans = new ResultBuffer(new TypedValue(rbINT, nRetVal));
 			return ans;
 		}
 
@@ -190,7 +190,7 @@ namespace CYRAVEL
 		{
 			_nVerticeCount += 1;
 
-			ResultBuffer ans = new ResultBuffer(new TypedValue(1, 0));
+			ResultBuffer ans = new ResultBuffer(new TypedValue(rbINT, 1));
 			return ans;
 		}
 
@@ -201,7 +201,7 @@ namespace CYRAVEL
 			// before SC_SHPCreate throws.
 			_oSHPFiles.CreateShape();
 
-			ResultBuffer ans = new ResultBuffer(new TypedValue(1, 0));
+			ResultBuffer ans = new ResultBuffer(new TypedValue(rbINT, 1));
 			return ans;
 		}
 
@@ -251,7 +251,7 @@ namespace CYRAVEL
 			}
 
 			// Returns 1 even when no file is open and no field was created.
-			ResultBuffer ans = new ResultBuffer(new TypedValue(1, 0));
+			ResultBuffer ans = new ResultBuffer(new TypedValue(rbINT, 1));
 			return ans;
 		}
 
@@ -276,7 +276,7 @@ namespace CYRAVEL
 					}
 				}
 			}
-			ResultBuffer ans = new ResultBuffer(new TypedValue(nRetVal, 0));
+			ResultBuffer ans = new ResultBuffer(new TypedValue(rbINT, nRetVal));
 			return ans;
 		}
 	}

@@ -19,7 +19,7 @@ namespace AcadHost
 {
     public class Host
     {
-        static readonly string[] PlugIns = { "QuataNia" };
+        static readonly string[] PlugIns = { "QuataNia", "CYRAVEL" };
 
         readonly Dictionary<string, MethodInfo> _commands = new Dictionary<string, MethodInfo>(StringComparer.OrdinalIgnoreCase);
         readonly Dictionary<string, MethodInfo> _functions = new Dictionary<string, MethodInfo>(StringComparer.OrdinalIgnoreCase);
