@@ -13,7 +13,12 @@ namespace Tests
         // Types the lines into a new host on its sample drawing and returns what it printed.
         public static string Run(params string[] lines)
         {
-            Host host = new Host();
+            return Run(new Host(), lines);
+        }
+
+        // Types the lines into the host and returns what it printed.
+        public static string Run(Host host, params string[] lines)
+        {
             TextWriter stdout = Console.Out;
             StringWriter output = new StringWriter();
             Console.SetOut(output);

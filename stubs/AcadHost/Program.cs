@@ -19,7 +19,7 @@ namespace AcadHost
 {
     public class Host
     {
-        static readonly string[] PlugIns = { "QuataNia", "CYRAVEL" };
+        static readonly string[] PlugIns = { "QuataNia", "CYRAVEL", "EG_StlbBau" };
 
         readonly Dictionary<string, MethodInfo> _commands = new Dictionary<string, MethodInfo>(StringComparer.OrdinalIgnoreCase);
         readonly Dictionary<string, MethodInfo> _functions = new Dictionary<string, MethodInfo>(StringComparer.OrdinalIgnoreCase);
