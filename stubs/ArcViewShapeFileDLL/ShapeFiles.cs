@@ -28,7 +28,7 @@ namespace ArcViewShapeFileDLL
 
         // A measure below -10^38 means "no measure" in the shapefile layout.
         const double NoData = -1e39;
-        internal static readonly Encoding Ansi = Encoding.GetEncoding(28591);
+        static readonly Encoding Ansi = Encoding.GetEncoding(28591);
 
         string _shp, _shx, _dbf;
         eShapeType _type;
