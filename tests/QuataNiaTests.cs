@@ -10,6 +10,8 @@ namespace Tests
 {
     public class QuataNiaTests
     {
+        public QuataNiaTests() { File.Delete("tblog.log"); }
+
         [Fact]
         public void QuataNiaShowsTheDialogCentredAndModalUntilOk()
         {
