@@ -3,6 +3,8 @@ using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Windows.Forms;
+using AcadHost;
+using Autodesk.Gis.Map;
 using HPCrypt;
 using Xunit;
 
@@ -56,6 +58,18 @@ namespace Tests
         }
 
         [Fact]
+        public void SC1EndsQuietlyOnACancelledSelectionAndKeepsTheLogWrittenBeforeAnError()
+        {
+            Assert.DoesNotContain("; error", Session.Run("SC1", ""));
+            Assert.Equal("", File.ReadAllText("tblog.log"));
+
+            Host host = new Host();
+            HostMapApplicationServices.Application.ActiveProject = null;
+            Assert.Contains("; error", Session.Run(host, "SC1", "5"));
+            Assert.Equal(new[] { "1 Elemente im Auswahlsatz oSelSet", "Handle: 5 Typ: Polyline (AcDbPolyline)  offen 2 Stützpunkte: 0,20-30,20-" }, File.ReadAllLines("tblog.log"));
+        }
+
+        [Fact]
         public void ListBlocksCountsTheBlockReferencesInModelSpace()
         {
             string output = Session.Run("listblocks");
@@ -72,6 +86,7 @@ namespace Tests
             const string edited = "Record 0 : --------1111; ------1.2; -------------asdk_demo_string; --------------Point(10,6,0); ";
             Assert.Contains(edited, output);
             Assert.Equal(edited, File.ReadAllLines("tblog.log")[3]);
+            Assert.DoesNotContain("; error", Session.Run("EditOD", ""));
         }
 
         [Fact]

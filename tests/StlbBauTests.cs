@@ -72,6 +72,7 @@ namespace Tests
 
             THTMLBrowserUI.PositionsToPick.AddRange(new[] { Putz, Aushub });
             Assert.Equal(Gaeb(Putz), Run(host, "(StlbBau_Positions_Create \"True\" \"True\")"));
+            Assert.Equal(Gaeb(Aushub), Run(host, "(StlbBau_Positions_Create \"True\")"));
         }
 
         [Fact]
@@ -83,6 +84,9 @@ namespace Tests
             Assert.Equal(Gaeb(Aushub, Putz) + "\"\"\n", Run(new Host(),
                 "(StlbBau_Positions_Edit \"<GAEB><Award><BoQ><BoQBody>" + Aushub + "</BoQBody></BoQ></Award></GAEB>\" \"False\")",
                 "(StlbBau_Positions_Edit nil \"False\")"));
+
+            THTMLBrowserUI.PositionsToPick.Add(Putz);
+            Assert.Equal(Gaeb(Mauerwerk, Putz), Run(new Host(), "(StlbBau_Positions_Edit \"<GAEB><Award><BoQ><BoQBody>" + Mauerwerk + "</BoQBody></BoQ></Award></GAEB>\")"));
         }
 
         [Fact]

@@ -98,12 +98,13 @@ namespace CYRAVEL
 			}
 			catch(IOException e)
 			{
-				MessageBox.Show("Ich konnte die Datei "+sFileName+" nicht anlegen!\\n("+e.Message+")", "Fehler beim Erzeugen der SHP-Datei");
+				MessageBox.Show("Ich konnte die Datei "+sFileName+" nicht anlegen!\n("+e.Message+")", "Fehler beim Erzeugen der SHP-Datei");
+				_oSHPFiles = null;
 			}
 
-			// Success is judged by the file existing on disk, not by OpenShape returning, so a
-			// file left from an earlier run also yields 1 even if the open failed.
-			if (File.Exists(sFileName))
+			// Success needs OpenShape to return and the file to exist on disk; a file left from
+			// an earlier run does not count when the open failed.
+			if (_oSHPFiles != null && File.Exists(sFileName))
 			{
 				_nVerticeCount = 1;
 				nRetVal = 1;
@@ -197,11 +198,15 @@ namespace CYRAVEL
 		[LispFunction("SC_SHPCloseObject")]
 		public ResultBuffer SC_SHPCloseObject(ResultBuffer theArgs)
 		{
-			// Unlike the other functions, this does not check for a created file, so calling it
-			// before SC_SHPCreate throws.
-			_oSHPFiles.CreateShape();
+			// Returns 0 when no file has been created yet, instead of throwing.
+			int nRetVal = 0;
+			if (_oSHPFiles != null)
+			{
+				_oSHPFiles.CreateShape();
+				nRetVal = 1;
+			}
 
-			ResultBuffer ans = new ResultBuffer(new TypedValue(rbINT, 1));
+			ResultBuffer ans = new ResultBuffer(new TypedValue(rbINT, nRetVal));
 			return ans;
 		}
 

@@ -182,8 +182,7 @@ namespace EG_StlbBau
 
                 // The arguments are read by position: the first is a clear-all flag and the second
                 // a select-single flag. Each counts as set only when its text is exactly "True"; a
-                // nil value counts as "False". Both must be present when any argument is given,
-                // because index 1 is read without a length check.
+                // nil or missing value counts as "False".
                 if (theArgs != null)
                 {
                     TypedValue arg0 = (TypedValue)theArgs.AsArray().GetValue(0);
@@ -196,11 +195,14 @@ namespace EG_StlbBau
                     if (doClearAll == "True")
                         ProcessXMLClear();
 
-                    TypedValue arg1 = (TypedValue)theArgs.AsArray().GetValue(1);
-                    if (arg1.Value == null)
-                        isSelectSingle = "False";
-                    else
-                        isSelectSingle = arg1.Value.ToString();
+                    if (theArgs.AsArray().Length > 1)
+                    {
+                        TypedValue arg1 = (TypedValue)theArgs.AsArray().GetValue(1);
+                        if (arg1.Value == null)
+                            isSelectSingle = "False";
+                        else
+                            isSelectSingle = arg1.Value.ToString();
+                    }
 
                     if (isSelectSingle == "True")
                         selectSingle = true;
@@ -259,11 +261,14 @@ namespace EG_StlbBau
                     else
                         xmlData = arg0.Value.ToString();
 
-                    TypedValue arg1 = (TypedValue)theArgs.AsArray().GetValue(1);
-                    if (arg1.Value == null)
-                        isSelectSingle = "False";
-                    else
-                        isSelectSingle = arg1.Value.ToString();
+                    if (theArgs.AsArray().Length > 1)
+                    {
+                        TypedValue arg1 = (TypedValue)theArgs.AsArray().GetValue(1);
+                        if (arg1.Value == null)
+                            isSelectSingle = "False";
+                        else
+                            isSelectSingle = arg1.Value.ToString();
+                    }
 
                     if (isSelectSingle == "True")
                         selectSingle = true;

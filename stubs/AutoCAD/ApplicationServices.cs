@@ -1,5 +1,6 @@
 // Stand-in for the host: AutoCAD's active document and its command line. The editor writes to
-// standard output and reads its prompts' answers, handles in hex, from standard input.
+// standard output and reads its prompts' answers, handles in hex, from standard input; an empty
+// answer cancels the prompt.
 using System;
 using System.Collections.Generic;
 using Autodesk.AutoCAD.DatabaseServices;
@@ -41,12 +42,13 @@ namespace Autodesk.AutoCAD.EditorInput
             List<ObjectId> ids = new List<ObjectId>();
             foreach (string handle in Prompt("Select objects: ").Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))
                 ids.Add(Find(handle));
-            return new PromptSelectionResult(new SelectionSet(ids.ToArray()));
+            return new PromptSelectionResult(ids.Count == 0 ? null : new SelectionSet(ids.ToArray()));
         }
 
         public PromptEntityResult GetEntity(string message)
         {
-            return new PromptEntityResult(Find(Prompt(message + ": ").Trim()));
+            string handle = Prompt(message + ": ").Trim();
+            return new PromptEntityResult(handle.Length == 0 ? new ObjectId() : Find(handle));
         }
 
         string Prompt(string message)
@@ -61,6 +63,8 @@ namespace Autodesk.AutoCAD.EditorInput
         }
     }
 
+    public enum PromptStatus { OK, Cancel }
+
     public class SelectionSet
     {
         readonly ObjectId[] _ids;
@@ -73,11 +77,13 @@ namespace Autodesk.AutoCAD.EditorInput
     {
         internal PromptSelectionResult(SelectionSet value) { Value = value; }
         public SelectionSet Value { get; private set; }
+        public PromptStatus Status { get { return Value == null ? PromptStatus.Cancel : PromptStatus.OK; } }
     }
 
     public class PromptEntityResult
     {
         internal PromptEntityResult(ObjectId objectId) { ObjectId = objectId; }
         public ObjectId ObjectId { get; private set; }
+        public PromptStatus Status { get { return ObjectId.Target == null ? PromptStatus.Cancel : PromptStatus.OK; } }
     }
 }

@@ -94,12 +94,13 @@ namespace Autodesk.Gis.Map.ObjectData
         internal void CopyTo(Record target) { for (int i = 0; i < Count; i++) target._values[i] = _values[i].Copy(); }
     }
 
-    public class Records : IEnumerable<Record>
+    public class Records : IEnumerable<Record>, System.IDisposable
     {
         readonly List<Record> _records;
         readonly bool _forWrite;
         internal Records(List<Record> records, bool forWrite) { _records = records; _forWrite = forWrite; }
         public void UpdateRecord(Record record) { if (_forWrite) record.CopyTo(record.Source); }
+        public void Dispose() { }
         public IEnumerator<Record> GetEnumerator() { return _records.GetEnumerator(); }
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }

@@ -136,8 +136,10 @@ namespace HPCrypt
             // plaintext is never longer than ciphertext.
             byte[] plainTextBytes = new byte[cipherTextBytes.Length];
 
-            // Start decrypting.
-            int decryptedByteCount = cryptoStream.Read(plainTextBytes, 0, plainTextBytes.Length);
+            // Start decrypting. Read may return less than asked, so read until the stream ends.
+            int decryptedByteCount = 0, readByteCount;
+            while ((readByteCount = cryptoStream.Read(plainTextBytes, decryptedByteCount, plainTextBytes.Length - decryptedByteCount)) > 0)
+                decryptedByteCount += readByteCount;
 
             // Close both streams.
             memoryStream.Close();

@@ -35,8 +35,8 @@ namespace QuataNia
     public class QuataNia
     {
         /// <summary>
-        /// Shows the dialog modally, so the command does not return until it closes. Any exception
-        /// from creating or showing it is swallowed, so failures give no message.
+        /// Shows the dialog modally, so the command does not return until it closes. An exception
+        /// from creating or showing it is written to the command line.
         /// </summary>
         [CommandMethod("QuataNia")]
         public static void QuataNia_()
@@ -47,8 +47,9 @@ namespace QuataNia
                 dlg1.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
                 dlg1.ShowDialog();
             }
-            catch
+            catch (System.Exception ex)
             {
+                Autodesk.AutoCAD.ApplicationServices.Application.DocumentManager.MdiActiveDocument.Editor.WriteMessage("Unexpected Error: " + ex.ToString());
             }
         }
 
@@ -57,18 +58,22 @@ namespace QuataNia
         /// type and the RX class name, plus geometry for polylines, hatches, block references and
         /// multiline text, followed by XData values. Object data records are written after that
         /// line. The file is overwritten on every run, and the relative path resolves against the
-        /// process working directory.
+        /// process working directory. A cancelled selection leaves it empty.
         /// </summary>
         [CommandMethod("SC1")]
         public static void SC1_()// Test Programm: Auswahlsatz mit XData und Objektdaten in Logdatei schreiben
         {
+            StreamWriter sw = null;
+            Transaction myT = null;
             try
             {
-                StreamWriter sw = new StreamWriter("tblog.log", false);
+                sw = new StreamWriter("tblog.log", false);
 
                 Autodesk.AutoCAD.DatabaseServices.Database db = Autodesk.AutoCAD.DatabaseServices.HostApplicationServices.WorkingDatabase;
                 Editor ed = Autodesk.AutoCAD.ApplicationServices.Application.DocumentManager.MdiActiveDocument.Editor;
-                SelectionSet selSet = ed.GetSelection().Value;
+                PromptSelectionResult selRes = ed.GetSelection();
+                if (selRes.Status != PromptStatus.OK) return;
+                SelectionSet selSet = selRes.Value;
 
                 sw.WriteLine((selSet.Count).ToString() + " Elemente im Auswahlsatz oSelSet");
 
@@ -77,8 +82,8 @@ namespace QuataNia
                 Autodesk.AutoCAD.DatabaseServices.TypedValue[] result;
                 string RXType;
                 // One transaction covers all selected objects. It is disposed without Commit, so
-                // it is aborted and nothing opened for write below is kept.
-                Transaction myT = db.TransactionManager.StartTransaction();
+                // it is aborted.
+                myT = db.TransactionManager.StartTransaction();
                
                 // ObjectId.GetObject opens through the top transaction, so myT must already be
                 // started before this loop.
@@ -197,9 +202,9 @@ namespace QuataNia
 
                     ExtendedTables = mPrjMdl.ODTables;
 
-                    // The object is opened again through the same transaction. Its records are
-                    // read only, and the transaction is never committed.
-                    Autodesk.AutoCAD.DatabaseServices.DBObject gdboTemp = myT.GetObject(itemObj.Id, OpenMode.ForWrite);
+                    // The object is opened again through the same transaction, for read, as its
+                    // records are only read.
+                    Autodesk.AutoCAD.DatabaseServices.DBObject gdboTemp = myT.GetObject(itemObj.Id, OpenMode.ForRead);
                     // Errors while reading object data are swallowed per object, so the log
                     // continues with the next selected object.
                     try
@@ -274,7 +279,7 @@ namespace QuataNia
                                         sw.Write(strInfo);
                                         break;
                                     default:
-                                        sw.Write(strInfo);
+                                        sw.Write("\nWrong data type\n");
                                         break;
 
                                 }
@@ -283,12 +288,12 @@ namespace QuataNia
                     }
                     catch { }
                 }
-                myT.Dispose();
-                sw.Close();
             }
             finally
             {
-              
+                // Also on an error, so that the lines written so far are kept.
+                if (myT != null) myT.Dispose();
+                if (sw != null) sw.Close();
             }
         }
 
@@ -391,6 +396,7 @@ namespace QuataNia
             Editor myEditor = Autodesk.AutoCAD.ApplicationServices.Application.DocumentManager.MdiActiveDocument.Editor;
             
             Entityresult = myEditor.GetEntity("select entity which contained object data");
+            if (Entityresult.Status != PromptStatus.OK) return;
            
             //get the objectID of the selected entity
             Autodesk.AutoCAD.DatabaseServices.ObjectId FieldObjectId = Entityresult.ObjectId;
@@ -413,128 +419,136 @@ namespace QuataNia
             //get the transaction event
             Autodesk.AutoCAD.DatabaseServices.DBObject gdboTemp;
             Transaction myT = thisDB.TransactionManager.StartTransaction();
-
-            gdboTemp = myT.GetObject(FieldObjectId, OpenMode.ForWrite);
-            // The records are opened for write so that UpdateRecord can store the assigned values.
-            Records myRecords = ExtendedTables.GetObjectRecords(0, gdboTemp, Autodesk.Gis.Map.Constants.OpenMode.OpenForWrite, false); // Alle Records werden gelesen
-
-
-            // Loop through each record(row)
-
-            foreach (Autodesk.Gis.Map.ObjectData.Record MyRecord in myRecords)
+            Records myRecords = null;
+            try
             {
-                // Loop through each column
 
-                for (int j = 0; j < MyRecord.Count; j++)
+                gdboTemp = myT.GetObject(FieldObjectId, OpenMode.ForWrite);
+                // The records are opened for write so that UpdateRecord can store the assigned values.
+                myRecords = ExtendedTables.GetObjectRecords(0, gdboTemp, Autodesk.Gis.Map.Constants.OpenMode.OpenForWrite, false); // Alle Records werden gelesen
+
+
+                // Loop through each record(row)
+
+                foreach (Autodesk.Gis.Map.ObjectData.Record MyRecord in myRecords)
                 {
+                    // Loop through each column
 
-                    MapValue mapvalue = null;
-                    mapvalue = MyRecord[j];
-
-                    //update each field in the record according their data type
-                    switch (mapvalue.Type)
+                    for (int j = 0; j < MyRecord.Count; j++)
                     {
-                        case DataType.Integer:
-                            mapvalue.Assign((Int32)1111);
-                            break;
-                        case DataType.Real:
-                            mapvalue.Assign((double)1.2);
-                            break;
-                        case DataType.Character:
-                            mapvalue.Assign("asdk_demo_string");
-                            break;
-                        // Point fields are left unchanged.
-                        case DataType.Point:
 
-                            break;
-                        default:
-                            // Printed once for each field of an unhandled type; the record is
-                            // still updated.
-                            GetEditor().WriteMessage("\nWrong data type\n");
-                            break;
+                        MapValue mapvalue = null;
+                        mapvalue = MyRecord[j];
 
+                        //update each field in the record according their data type
+                        switch (mapvalue.Type)
+                        {
+                            case DataType.Integer:
+                                mapvalue.Assign((Int32)1111);
+                                break;
+                            case DataType.Real:
+                                mapvalue.Assign((double)1.2);
+                                break;
+                            case DataType.Character:
+                                mapvalue.Assign("asdk_demo_string");
+                                break;
+                            // Point fields are left unchanged.
+                            case DataType.Point:
+
+                                break;
+                            default:
+                                // Printed once for each field of an unhandled type; the record is
+                                // still updated.
+                                GetEditor().WriteMessage("\nWrong data type\n");
+                                break;
+
+                        }
+                    }
+
+                    //Update the the record
+                    myRecords.UpdateRecord(MyRecord);
+                }
+                // Second pass over the same Records collection, printing every field after the
+                // updates.
+                Int32 i = 0;
+
+                // Loop through each record(row)
+                foreach (Record MyRecord in myRecords)
+                {
+                    string strInfo = null;
+
+                    strInfo = string.Format(
+                      "\nRecord {0} : ", i);
+                    i++;
+                    GetEditor().WriteMessage(strInfo);
+                    Table table = null;
+                    table = ExtendedTables[MyRecord.TableName];
+
+                    int int32Value = 0;
+                    double doubleValue = 0.0;
+                    string strValue = null;
+
+                    // Loop through each column
+
+                    for (int j = 0; j < MyRecord.Count; j++)
+                    {
+
+
+                        // As in the log command, the record's values are assumed to follow the table's
+                        // field definition order.
+                        FieldDefinitions mFieldDefinitions = table.FieldDefinitions;
+                        FieldDefinition fieldDefinition = null;
+                        fieldDefinition = mFieldDefinitions[j];
+                        string fieldName = fieldDefinition.Name;
+
+                        MapValue mapvalue = null;
+                        mapvalue = MyRecord[j];
+
+
+                        switch (mapvalue.Type)
+                        {
+                            case DataType.Integer:
+                                int32Value = mapvalue.Int32Value;
+                                strInfo = string.Format(
+                                      "--------{0}; ", int32Value);
+                                GetEditor().WriteMessage(strInfo);
+                                break;
+                            case DataType.Real:
+                                doubleValue = mapvalue.DoubleValue;
+                                strInfo = string.Format(
+                                      "------{0}; ", doubleValue);
+                                GetEditor().WriteMessage(strInfo);
+                                break;
+                            case DataType.Character:
+                                strValue = mapvalue.StrValue;
+                                strInfo = string.Format(
+                                      "-------------{0}; ", strValue);
+                                GetEditor().WriteMessage(strInfo);
+                                break;
+                            case DataType.Point:
+                                Point3d pt3d = mapvalue.Point;
+                                double x = pt3d.X;
+                                double y = pt3d.Y;
+                                double z = pt3d.Z;
+                                strInfo = string.Format(
+                                      "--------------Point({0},{1},{2}); ", x, y, z);
+                                GetEditor().WriteMessage(strInfo);
+                                break;
+                            default:
+                                GetEditor().WriteMessage("\nWrong data type\n");
+                                break;
+
+                        }
                     }
                 }
 
-                //Update the the record
-                myRecords.UpdateRecord(MyRecord);
+                myT.Commit();
             }
-            // Second pass over the same Records collection, printing every field after the
-            // updates.
-            Int32 i = 0;
-
-            // Loop through each record(row)
-            foreach (Record MyRecord in myRecords)
+            finally
             {
-                string strInfo = null;
-
-                strInfo = string.Format(
-                  "\nRecord {0} : ", i);
-                i++;
-                GetEditor().WriteMessage(strInfo);
-                Table table = null;
-                table = ExtendedTables[MyRecord.TableName];
-
-                int int32Value = 0;
-                double doubleValue = 0.0;
-                string strValue = null;
-
-                // Loop through each column
-
-                for (int j = 0; j < MyRecord.Count; j++)
-                {
-
-
-                    // As in the log command, the record's values are assumed to follow the table's
-                    // field definition order.
-                    FieldDefinitions mFieldDefinitions = table.FieldDefinitions;
-                    FieldDefinition fieldDefinition = null;
-                    fieldDefinition = mFieldDefinitions[j];
-                    string fieldName = fieldDefinition.Name;
-
-                    MapValue mapvalue = null;
-                    mapvalue = MyRecord[j];
-
-
-                    switch (mapvalue.Type)
-                    {
-                        case DataType.Integer:
-                            int32Value = mapvalue.Int32Value;
-                            strInfo = string.Format(
-                                  "--------{0}; ", int32Value);
-                            GetEditor().WriteMessage(strInfo);
-                            break;
-                        case DataType.Real:
-                            doubleValue = mapvalue.DoubleValue;
-                            strInfo = string.Format(
-                                  "------{0}; ", doubleValue);
-                            GetEditor().WriteMessage(strInfo);
-                            break;
-                        case DataType.Character:
-                            strValue = mapvalue.StrValue;
-                            strInfo = string.Format(
-                                  "-------------{0}; ", strValue);
-                            GetEditor().WriteMessage(strInfo);
-                            break;
-                        case DataType.Point:
-                            Point3d pt3d = mapvalue.Point;
-                            double x = pt3d.X;
-                            double y = pt3d.Y;
-                            double z = pt3d.Z;
-                            strInfo = string.Format(
-                                  "--------------Point({0},{1},{2}); ", x, y, z);
-                            GetEditor().WriteMessage(strInfo);
-                            break;
-                        default:
-                            GetEditor().WriteMessage("\nWrong data type\n");
-                            break;
-
-                    }
-                }
+                if (myRecords != null) myRecords.Dispose();
+                myT.Dispose();
             }
-
-            myT.Commit();
-            myT.Dispose();
         }
 
 
