@@ -14,12 +14,12 @@ namespace CYRAVEL
 	/// </summary>
 	public class CYRAVEL
 	{
-		const int rbDOUBLE = 5001;
-		const int rbINT = 5003;
-		const int rbSTRING = 5005;
+		const int rbDOUBLE = (int)LispDataType.Double;
+		const int rbINT = (int)LispDataType.Int16;
+		const int rbSTRING = (int)LispDataType.Text;
 
 		ShapeFiles _oSHPFiles;
-		short _nVerticeCount;
+		short _nObjectCount;
 
 		public CYRAVEL()
 		{
@@ -106,7 +106,7 @@ namespace CYRAVEL
 			// an earlier run does not count when the open failed.
 			if (_oSHPFiles != null && File.Exists(sFileName))
 			{
-				_nVerticeCount = 1;
+				_nObjectCount = 1;
 				nRetVal = 1;
 			}
 
@@ -119,10 +119,10 @@ namespace CYRAVEL
 		{
 			// Arguments are optional from the end: missing X, Y or Z default to 0, the part number
 			// to 1 and the part type to RING.
-			double nArgCount = theArgs.AsArray().Length;
+			int nArgCount = theArgs.AsArray().Length;
 			double dX = 0, dY = 0, dZ = 0;
 			int nRetVal = 0;
-			short nPartType = 1;
+			short nPartNumber = 1;
 			string strPartType = "RING";
 			ArcViewShapeFileDLL.Vertices.crpPartType crpPartType;
 
@@ -147,7 +147,7 @@ namespace CYRAVEL
 			if (nArgCount > 3)
 			{
 				TypedValue tv4 = (TypedValue)theArgs.AsArray().GetValue(3);
-				nPartType = Convert.ToInt16(tv4.Value.ToString());
+				nPartNumber = Convert.ToInt16(tv4.Value.ToString());
 			}
 
 			if (nArgCount > 4)
@@ -178,7 +178,7 @@ namespace CYRAVEL
 			// Returns 0 when no file has been created yet, instead of throwing.
 			if (_oSHPFiles != null)
 			{
-				_oSHPFiles.Vertices.AddVertice(dX, dY, nPartType, null, dZ, crpPartType, null);
+				_oSHPFiles.Vertices.AddVertice(dX, dY, nPartNumber, null, dZ, crpPartType, null);
 				nRetVal = 1;
 			}
 
@@ -189,7 +189,7 @@ namespace CYRAVEL
 		[LispFunction("SC_SHPCreateNewObject")]
 		public ResultBuffer SC_SHPCreateNewObject(ResultBuffer theArgs)
 		{
-			_nVerticeCount += 1;
+			_nObjectCount += 1;
 
 			ResultBuffer ans = new ResultBuffer(new TypedValue(rbINT, 1));
 			return ans;
