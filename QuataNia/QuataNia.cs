@@ -197,9 +197,6 @@ namespace QuataNia
                     mPrjMdl = null;
                     mPrjMdl = mapApp.ActiveProject;
 
-
-                    Autodesk.AutoCAD.DatabaseServices.Database thisDB = mPrjMdl.Database;
-
                     ExtendedTables = mPrjMdl.ODTables;
 
                     // The object is opened again through the same transaction, for read, as its
@@ -342,7 +339,7 @@ namespace QuataNia
                         using (Autodesk.AutoCAD.DatabaseServices.Entity acEnt = (Autodesk.AutoCAD.DatabaseServices.Entity)acTransColl.GetObject(acObjId, OpenMode.ForRead, false))
                         {
                             // check if the entity is a block reference
-                            if (acEnt.GetRXClass().Name.ToString() == "AcDbBlockReference")
+                            if (acEnt.GetRXClass().Name == "AcDbBlockReference")
                             {
                                 // type cast the entity to a block reference
                                 Autodesk.AutoCAD.DatabaseServices.BlockReference acBlkRef;
@@ -444,10 +441,10 @@ namespace QuataNia
                         switch (mapvalue.Type)
                         {
                             case DataType.Integer:
-                                mapvalue.Assign((Int32)1111);
+                                mapvalue.Assign(1111);
                                 break;
                             case DataType.Real:
-                                mapvalue.Assign((double)1.2);
+                                mapvalue.Assign(1.2);
                                 break;
                             case DataType.Character:
                                 mapvalue.Assign("asdk_demo_string");
