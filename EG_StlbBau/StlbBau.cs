@@ -431,7 +431,7 @@ namespace EG_StlbBau
 
 		int ConnectToProduct(string strProduct)
         {
-            string strProduct2 = "";
+            string strProductList = "";
 
             int result = 0;
 
@@ -447,8 +447,8 @@ namespace EG_StlbBau
 
                 if (strProduct == "TE")
                 {
-                    strProduct2 = GetProductTE();
-                    if (strProduct2 != "")
+                    strProductList = GetProductTE();
+                    if (strProductList != "")
                     {
                         // Only the first Product node is used; its GUID opens the browser
                         // connection and its Type becomes the active interface type that later
@@ -458,8 +458,8 @@ namespace EG_StlbBau
                 }
                 else
                 {
-                    strProduct2 = GetProductBT();
-                    if (strProduct2 != "")
+                    strProductList = GetProductBT();
+                    if (strProductList != "")
                     {
                         result = ConnectToProductEx(_BauTeilProductDocument.SelectNodes("//Product"));
                     }
@@ -519,14 +519,14 @@ namespace EG_StlbBau
 		private bool ProcessXMLClear()
         {
             string strRequest;
-            string m_bstrRequestData;
+            string strRequestData;
             string strResponse;
             string strResponseData;
 
             strRequest = "<Request xmlns=\"http://www.dbd.de/ProcessXML\"><Clear/></Request>";
-            m_bstrRequestData = null;
+            strRequestData = null;
 
-            if (ProcessXML(strRequest, m_bstrRequestData, out strResponse, out strResponseData))
+            if (ProcessXML(strRequest, strRequestData, out strResponse, out strResponseData))
             {
                 _StlbBauResult = strResponseData;
             }
@@ -544,7 +544,7 @@ namespace EG_StlbBau
 
             nsHTMLBrowserFramework.THTMLBrowserUIState retState;
 
-            // IHTMLBrowserUI der Verbindung m_ISTLBBauInterface wird verwendet
+            // IHTMLBrowserUI der Verbindung _HTMLBrowserUI wird verwendet
             retState = _HTMLBrowserUI.ProcessXML(aRequest,aRequestData, out aResponse, out aResponseData);
 
             // Success needs both an Ok state and a non-empty response; cancel and error both end
@@ -596,17 +596,17 @@ namespace EG_StlbBau
         private bool ProcessXMLGAEBOut()
         {
             string strRequest;
-            string m_bstrRequestData;
+            string strRequestData;
             string strResponse;
             string strResponseData;
 
             strRequest = "<Request xmlns=\"http://www.dbd.de/ProcessXML\"><GAEBOut GAEBVersion=\"3.1\"/></Request>";
-            m_bstrRequestData = null;
+            strRequestData = null;
 
 
             // The result is stored only when the call succeeds; on failure _StlbBauResult keeps
             // whatever the earlier step left there.
-            if (ProcessXML(strRequest, m_bstrRequestData, out strResponse, out strResponseData))
+            if (ProcessXML(strRequest, strRequestData, out strResponse, out strResponseData))
             {
                 _StlbBauResult = strResponseData;
             }
@@ -619,15 +619,15 @@ namespace EG_StlbBau
         private bool ProcessXMLGAEBIn(string cData)
         {
             string strRequest;
-            string m_bstrRequestData;
+            string strRequestData;
             string strResponse;
             string strResponseData;
 
             strRequest = "<Request xmlns=\"http://www.dbd.de/ProcessXML\"><GAEBIn/></Request>";
-            m_bstrRequestData = cData;
+            strRequestData = cData;
 
 
-            if (ProcessXML(strRequest, m_bstrRequestData, out strResponse, out strResponseData))
+            if (ProcessXML(strRequest, strRequestData, out strResponse, out strResponseData))
             {
                 _StlbBauResult = strResponseData;
             }
@@ -639,7 +639,7 @@ namespace EG_StlbBau
         private bool ProcessXMLEdit(bool isSingle)
         {
             string strRequest;
-            string m_bstrRequestData;
+            string strRequestData;
             string strResponse;
             string strResponseData;
 
@@ -659,11 +659,11 @@ namespace EG_StlbBau
             {
                 strRequest = "<Request xmlns=\"http://www.dbd.de/ProcessXML\"><Edit/></Request>";
             }
-            m_bstrRequestData = null;
+            strRequestData = null;
 
             // Unlike the other requests, the response status is only checked when the call itself
             // succeeded, so a cancel or error here returns false without parsing the response.
-            if (ProcessXML(strRequest, m_bstrRequestData, out strResponse, out strResponseData))
+            if (ProcessXML(strRequest, strRequestData, out strResponse, out strResponseData))
             {
                 _StlbBauResult = strResponseData;
 
